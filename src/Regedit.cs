@@ -233,7 +233,7 @@ namespace CommonInstallPlugin
             // was. If the new name already exists, the copied values and subkeys are merged into
             // it.
             CopyKey(parentKey, subKeyName, newSubKeyName);
-            parentKey.DeleteSubKeyTree(subKeyName);
+            parentKey.DeleteSubKeyTree(subKeyName, false);
         }
         /// <summary>
         /// copy key
@@ -271,13 +271,13 @@ namespace CommonInstallPlugin
         /// <param name="destinationKey">destinationKey key</param>
         private static void RecurseCopyKey(RegistryKey sourceKey, RegistryKey destinationKey)
         {
-            // Each value keeps its original kind, so strings stay strings and numbers stay numbers
-            // after the copy.
+            // Each value keeps its original kind and data, so strings stay strings, numbers stay
+            // numbers and expandable strings stay unexpanded after the copy.
             string[] valueNames = sourceKey.GetValueNames();
             for (int i = 0; i < valueNames.Length; i++)
             {
                 string objValue = valueNames[i];
-                Object objValueData = sourceKey.GetValue(objValue);
+                Object objValueData = sourceKey.GetValue(objValue, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
                 var objValueKind = sourceKey.GetValueKind(objValue);
                 destinationKey.SetValue(objValue, objValueData, objValueKind);
             }
