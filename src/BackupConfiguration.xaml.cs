@@ -112,7 +112,10 @@ namespace CommonInstallPlugin
                     return;
                 RegistryKey rk = localMachineX64View.OpenSubKey(@"SOFTWARE\Rockwell Software\RSLinx\Installation Path", false);
                 if (rk == null)
+                {
+                    localMachineX64View.Close();
                     return;
+                }
 
                 Process newProcess = new Process();
                 try

@@ -414,8 +414,7 @@ namespace CommonInstallPlugin
             //Default Configuration, this is disable security.
             bool bRet = false;
 
-            // Both early returns treat a missing key as security disabled. The open keys are left
-            // unclosed on those paths.
+            // Both early returns treat a missing key as security disabled.
             RegistryKey localMachineX64View =
                 RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
             if (localMachineX64View == null)
@@ -423,7 +422,10 @@ namespace CommonInstallPlugin
 
             RegistryKey key = localMachineX64View.OpenSubKey(@"SOFTWARE\Rockwell Software\RSLinx", false);
             if (key == null)
+            {
+                localMachineX64View.Close();
                 return false;
+            }
 
             object objVal = key.GetValue(securityValueName);
             string val = objVal == null ? securityValueDisabled : objVal.ToString();
@@ -545,7 +547,10 @@ namespace CommonInstallPlugin
                     return;
                 RegistryKey rk = localMachineX64View.OpenSubKey(@"SOFTWARE\Rockwell Software\RSLinx\Installation Path", false);
                 if (rk == null)
+                {
+                    localMachineX64View.Close();
                     return;
+                }
 
                 Process newProcess = new Process();
                 try
@@ -627,7 +632,10 @@ namespace CommonInstallPlugin
                 return;
             RegistryKey rk = localMachineX64View.OpenSubKey(@"SOFTWARE\Rockwell Software\RSLinx\Installation Path", false);
             if (rk == null)
+            {
+                localMachineX64View.Close();
                 return;
+            }
 
             Process newProcess = new Process();
             try

@@ -52,11 +52,10 @@ namespace CommonInstallPlugin
                 {
                     try
                     {
-                        // Kill only starts termination, so HasExited can still be false right
-                        // after it; the result is true when at least one process had already
-                        // exited at the check.
+                        // Kill only starts termination, so the exit is waited for, up to three
+                        // seconds; the result is true when at least one process exited in time.
                         process.Kill();
-                        if (process.HasExited == true)
+                        if (process.WaitForExit(3000))
                         {
                             result = true;
                         }
@@ -114,6 +113,7 @@ namespace CommonInstallPlugin
                     }
                 }
             }
+            service.Dispose();
             return ret;
         }
 
@@ -184,6 +184,10 @@ namespace CommonInstallPlugin
             catch (Exception e)
             {
                 throw new Exception(e.Message);
+            }
+            finally
+            {
+                serviceController.Dispose();
             }
         }
     }

@@ -156,6 +156,7 @@ namespace CommonInstallPlugin
             if (registryKey == null)
             {
                 Plugin.WriteToLog("Could not find registry key: ", strKey);
+                rootKey.Close();
                 return ret;
             }
 
@@ -182,6 +183,8 @@ namespace CommonInstallPlugin
                 }
             }
 
+            registryKey.Close();
+            rootKey.Close();
             Plugin.WriteToLog("End to check registry value exist. result: ", ret);
 
             return ret;
@@ -200,21 +203,27 @@ namespace CommonInstallPlugin
             // not be found.
             RegistryKey rootKey = OpenRootKey(strRoot, false);
             RegistryKey strPException = OpenRegistryKey(rootKey, strParentKey, true);
-            if (strPException != null)
+            try
             {
-                // The rename has no return value. A missing old key is skipped quietly, but an
-                // error while copying or deleting is passed up to the caller.
-                RenameSubKey(strPException, strOldKeyName, strNewKeyName);                
+                if (strPException != null)
+                {
+                    // The rename has no return value. A missing old key is skipped quietly, but an
+                    // error while copying or deleting is passed up to the caller, after the keys
+                    // are closed.
+                    RenameSubKey(strPException, strOldKeyName, strNewKeyName);                
+                }
             }
-
-            if (strPException != null)
+            finally
             {
-                strPException.Close();
-            }
+                if (strPException != null)
+                {
+                    strPException.Close();
+                }
 
-            if (rootKey != null) 
-            {
-                rootKey.Close();
+                if (rootKey != null) 
+                {
+                    rootKey.Close();
+                }
             }
            
         }
@@ -316,8 +325,10 @@ namespace CommonInstallPlugin
             RegistryKey rootKey = OpenRootKey(strRoot, false);
             string strKey = strParentKey + "\\" + strSubKey;
             RegistryKey registryKey = OpenRegistryKey(rootKey, strKey, true);
+            rootKey.Close();
             if (registryKey != null)
             {
+                registryKey.Close();
                 return true;
             }
             else return false;

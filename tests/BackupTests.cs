@@ -28,8 +28,7 @@ namespace CommonInstallPlugin.Tests
         public void AnUpgradeStopsTheProgramBacksUpItsConfigurationAndRestoresIt()
         {
             File.WriteAllText(folder + "configuration", "saved");
-            File.Copy("/bin/sleep", folder + ImageName);
-            program = Process.Start(new ProcessStartInfo(folder + ImageName, "60") { UseShellExecute = false });
+            StartProgram();
             Host host = new Host("--for", "install", "--upgrade");
 
             host.Run("PreInstall");
@@ -47,6 +46,22 @@ namespace CommonInstallPlugin.Tests
             new Host("--for", "install", "--upgrade").Run("PreInstall");
 
             Assert.False(File.Exists(backupFile));
+        }
+
+        [Fact]
+        public void KillingTheProgramWaitsForItToExit()
+        {
+            StartProgram();
+
+            Assert.True(ProcessTermination.KillProcess(ImageName));
+            Assert.True(program.HasExited);
+        }
+
+        /// <summary>A copy of sleep under the program's image name, running.</summary>
+        private void StartProgram()
+        {
+            File.Copy("/bin/sleep", folder + ImageName);
+            program = Process.Start(new ProcessStartInfo(folder + ImageName, "60") { UseShellExecute = false });
         }
 
         public override void Dispose()
