@@ -106,14 +106,14 @@ namespace CommonInstallPlugin
 
                 // The 32-bit registry view is opened whatever the process bitness, because the
                 // install path is read from that view.
-                RegistryKey localMachineX64View =
+                RegistryKey localMachine32View =
                    RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-                if (localMachineX64View == null)
+                if (localMachine32View == null)
                     return;
-                RegistryKey rk = localMachineX64View.OpenSubKey(@"SOFTWARE\Rockwell Software\RSLinx\Installation Path", false);
+                RegistryKey rk = localMachine32View.OpenSubKey(@"SOFTWARE\Rockwell Software\RSLinx\Installation Path", false);
                 if (rk == null)
                 {
-                    localMachineX64View.Close();
+                    localMachine32View.Close();
                     return;
                 }
 
@@ -125,7 +125,7 @@ namespace CommonInstallPlugin
                     // already end in a backslash.
                     String location = (string)value;
                     rk.Close();
-                    localMachineX64View.Close();
+                    localMachine32View.Close();
                     ProcessStartInfo FileProcessStartInfo = new ProcessStartInfo();
                     FileProcessStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                     FileProcessStartInfo.FileName = string.Format("{0}Backup.exe", location);

@@ -199,8 +199,8 @@ namespace CommonInstallPlugin
 
                 // RSLinx must be stopped before its configuration is backed up; if it cannot be
                 // stopped, no backup is made and post-install will not restore.
-                bool bRegOK = StopRSLinx(pCallback);
-                if (bRegOK == true)
+                bool bStopped = StopRSLinx(pCallback);
+                if (bStopped == true)
                 {
                     // store the Configuration
                     SaveRSLinxConfiguration(pProduct, pCallback);
@@ -265,8 +265,8 @@ namespace CommonInstallPlugin
                 {
                     // The new install may have started RSLinx, so it is stopped again before the
                     // restore writes its configuration.
-                    bool bRegOK = StopRSLinx(pCallback);
-                    if (bRegOK == true)
+                    bool bStopped = StopRSLinx(pCallback);
+                    if (bStopped == true)
                     {
                         // Restore the Configuration
                         RestoreRSLinxConfiguration(pProduct, pCallback);
@@ -358,8 +358,8 @@ namespace CommonInstallPlugin
         {
             if (Regedit.IsRegistryKeyExist("HKLM", strCommonInstallUninstallReg, strClassicTempReg))
             {
-                string strResults = strCommonInstallUninstallReg + "\\" + strClassicTempReg;
-                Regedit.DeleteRegistryKey("HKLM", strResults, false);
+                string strTempKey = strCommonInstallUninstallReg + "\\" + strClassicTempReg;
+                Regedit.DeleteRegistryKey("HKLM", strTempKey, false);
             }
         }
 
@@ -415,15 +415,15 @@ namespace CommonInstallPlugin
             bool bRet = false;
 
             // Both early returns treat a missing key as security disabled.
-            RegistryKey localMachineX64View =
+            RegistryKey localMachine32View =
                 RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-            if (localMachineX64View == null)
+            if (localMachine32View == null)
                 return false;
 
-            RegistryKey key = localMachineX64View.OpenSubKey(@"SOFTWARE\Rockwell Software\RSLinx", false);
+            RegistryKey key = localMachine32View.OpenSubKey(@"SOFTWARE\Rockwell Software\RSLinx", false);
             if (key == null)
             {
-                localMachineX64View.Close();
+                localMachine32View.Close();
                 return false;
             }
 
@@ -438,7 +438,7 @@ namespace CommonInstallPlugin
 
             key.Close();
 
-            localMachineX64View.Close();
+            localMachine32View.Close();
 
             return bRet;
         }
@@ -541,14 +541,14 @@ namespace CommonInstallPlugin
                 //
                 // Is software currently installed on system? Check the registry install path value.
                 // 
-                RegistryKey localMachineX64View =
+                RegistryKey localMachine32View =
                     RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-                if (localMachineX64View == null)
+                if (localMachine32View == null)
                     return;
-                RegistryKey rk = localMachineX64View.OpenSubKey(@"SOFTWARE\Rockwell Software\RSLinx\Installation Path", false);
+                RegistryKey rk = localMachine32View.OpenSubKey(@"SOFTWARE\Rockwell Software\RSLinx\Installation Path", false);
                 if (rk == null)
                 {
-                    localMachineX64View.Close();
+                    localMachine32View.Close();
                     return;
                 }
 
@@ -558,7 +558,7 @@ namespace CommonInstallPlugin
                     object value = rk.GetValue("Path");
                     String location = (string)value;
                     rk.Close();
-                    localMachineX64View.Close();
+                    localMachine32View.Close();
 
                     // Need to delete old config if it's there
                     System.IO.File.Delete(GetRSLinxBackupFileLocation());
@@ -626,14 +626,14 @@ namespace CommonInstallPlugin
         /// <param name="pCallback">Callback object allowing us to communicate back to the CommonInstallMain.</param>
         private void RestoreRSLinxConfiguration(IRockwellSetupProduct pProduct, IRockwellSetupCallback pCallback)
         {
-             RegistryKey localMachineX64View =
+             RegistryKey localMachine32View =
                    RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-            if (localMachineX64View == null)
+            if (localMachine32View == null)
                 return;
-            RegistryKey rk = localMachineX64View.OpenSubKey(@"SOFTWARE\Rockwell Software\RSLinx\Installation Path", false);
+            RegistryKey rk = localMachine32View.OpenSubKey(@"SOFTWARE\Rockwell Software\RSLinx\Installation Path", false);
             if (rk == null)
             {
-                localMachineX64View.Close();
+                localMachine32View.Close();
                 return;
             }
 
@@ -643,7 +643,7 @@ namespace CommonInstallPlugin
                 object value = rk.GetValue("Path");
                 String location = (string)value;
                 rk.Close();
-                localMachineX64View.Close();
+                localMachine32View.Close();
 
                 // If the file is gone between backup and restore, the restore is skipped and the
                 // early return disposes the process itself.

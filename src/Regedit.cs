@@ -202,22 +202,22 @@ namespace CommonInstallPlugin
             // The 32-bit view is always used here, whatever the system, so a 64-bit-only key will
             // not be found.
             RegistryKey rootKey = OpenRootKey(strRoot, false);
-            RegistryKey strPException = OpenRegistryKey(rootKey, strParentKey, true);
+            RegistryKey parentKey = OpenRegistryKey(rootKey, strParentKey, true);
             try
             {
-                if (strPException != null)
+                if (parentKey != null)
                 {
                     // The rename has no return value. A missing old key is skipped quietly, but an
                     // error while copying or deleting is passed up to the caller, after the keys
                     // are closed.
-                    RenameSubKey(strPException, strOldKeyName, strNewKeyName);                
+                    RenameSubKey(parentKey, strOldKeyName, strNewKeyName);                
                 }
             }
             finally
             {
-                if (strPException != null)
+                if (parentKey != null)
                 {
-                    strPException.Close();
+                    parentKey.Close();
                 }
 
                 if (rootKey != null) 
@@ -285,10 +285,10 @@ namespace CommonInstallPlugin
             string[] valueNames = sourceKey.GetValueNames();
             for (int i = 0; i < valueNames.Length; i++)
             {
-                string objValue = valueNames[i];
-                Object objValueData = sourceKey.GetValue(objValue, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
-                var objValueKind = sourceKey.GetValueKind(objValue);
-                destinationKey.SetValue(objValue, objValueData, objValueKind);
+                string valueName = valueNames[i];
+                Object objValueData = sourceKey.GetValue(valueName, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
+                var objValueKind = sourceKey.GetValueKind(valueName);
+                destinationKey.SetValue(valueName, objValueData, objValueKind);
             }
             string[] sSubKeys = sourceKey.GetSubKeyNames();
             for (int i = 0; i < sSubKeys.Length; i++)
