@@ -608,8 +608,7 @@ namespace CommonInstallPlugin
         private string GetRSLinxBackupFileLocation()
         {
             
-            String strTempFolder;
-            strTempFolder = strTempFolder = System.IO.Path.GetTempPath();
+            String strTempFolder = System.IO.Path.GetTempPath();
             
             // GetTempPath does not return null, so this fallback branch is not reached.
             if(strTempFolder == null) strTempFolder = Environment.SpecialFolder.Windows + @"temp\";
@@ -721,7 +720,7 @@ namespace CommonInstallPlugin
 
             string strFilePath = SystemPath + @"\SentinelClient.dll";
 
-            bool bRet = File.Exists(strFilePath); ;
+            bool bRet = File.Exists(strFilePath);
 
             return bRet;
         }
@@ -781,8 +780,7 @@ namespace CommonInstallPlugin
         {
 
             BackupConfiguration backup = new BackupConfiguration(PluginProduct, PluginCallback);
-            IInstallPage pBackupPage = (IInstallPage)backup;
-            PluginProduct.AddPluginPageForUninstall(pBackupPage);
+            PluginProduct.AddPluginPageForUninstall(backup);
             return true;
         }
         /// <summary>

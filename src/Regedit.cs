@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using Microsoft.Win32;
 
 namespace CommonInstallPlugin
@@ -166,7 +165,7 @@ namespace CommonInstallPlugin
             // Names are compared ignoring case, like the registry itself, and the data is read as
             // a string and compared ignoring case as well. For example, a DWORD 1 matches "1", and
             // "ABC" matches "abc".
-            for (int i = 0; i < valueNames.Count(); ++i)
+            for (int i = 0; i < valueNames.Length; ++i)
             {
                 if (string.Compare(valueNames[i], strValueName, true) == 0)
                 {
